@@ -51,11 +51,11 @@ namespace LorsaRex.SerialPortLayer
                 // Any value outside the five known members is read back as None.
                 switch (stdPort.Parity)
                 {
-                    case Parity.Even: return SerialPortLayerParity.Even;
-                    case Parity.Mark: return SerialPortLayerParity.Mark;
-                    case Parity.None: return SerialPortLayerParity.None;
-                    case Parity.Odd: return SerialPortLayerParity.Odd;
-                    case Parity.Space: return SerialPortLayerParity.Space;
+                    case System.IO.Ports.Parity.Even: return SerialPortLayerParity.Even;
+                    case System.IO.Ports.Parity.Mark: return SerialPortLayerParity.Mark;
+                    case System.IO.Ports.Parity.None: return SerialPortLayerParity.None;
+                    case System.IO.Ports.Parity.Odd: return SerialPortLayerParity.Odd;
+                    case System.IO.Ports.Parity.Space: return SerialPortLayerParity.Space;
                     default: return SerialPortLayerParity.None;
                 }
 
@@ -65,11 +65,11 @@ namespace LorsaRex.SerialPortLayer
                 // An unknown layer value leaves the port's current parity as it is.
                 switch (value)
                 {
-                    case SerialPortLayerParity.Even: stdPort.Parity = Parity.Even; break;
-                    case SerialPortLayerParity.Mark: stdPort.Parity = Parity.Mark; break;
-                    case SerialPortLayerParity.None: stdPort.Parity = Parity.None; break;
-                    case SerialPortLayerParity.Odd: stdPort.Parity = Parity.Odd; break;
-                    case SerialPortLayerParity.Space: stdPort.Parity = Parity.Space; break;
+                    case SerialPortLayerParity.Even: stdPort.Parity = System.IO.Ports.Parity.Even; break;
+                    case SerialPortLayerParity.Mark: stdPort.Parity = System.IO.Ports.Parity.Mark; break;
+                    case SerialPortLayerParity.None: stdPort.Parity = System.IO.Ports.Parity.None; break;
+                    case SerialPortLayerParity.Odd: stdPort.Parity = System.IO.Ports.Parity.Odd; break;
+                    case SerialPortLayerParity.Space: stdPort.Parity = System.IO.Ports.Parity.Space; break;
                     default: break;
                 }
             }
@@ -82,10 +82,10 @@ namespace LorsaRex.SerialPortLayer
                 // Any value outside the four known members is read back as None.
                 switch (stdPort.StopBits)
                 {
-                    case StopBits.None: return SerialPortLayerStopBits.None;
-                    case StopBits.One: return SerialPortLayerStopBits.One;
-                    case StopBits.OnePointFive: return SerialPortLayerStopBits.OnePointFive;
-                    case StopBits.Two: return SerialPortLayerStopBits.Two;
+                    case System.IO.Ports.StopBits.None: return SerialPortLayerStopBits.None;
+                    case System.IO.Ports.StopBits.One: return SerialPortLayerStopBits.One;
+                    case System.IO.Ports.StopBits.OnePointFive: return SerialPortLayerStopBits.OnePointFive;
+                    case System.IO.Ports.StopBits.Two: return SerialPortLayerStopBits.Two;
                     default: return SerialPortLayerStopBits.None;
                 }
             }
@@ -94,10 +94,10 @@ namespace LorsaRex.SerialPortLayer
                 // An unknown layer value leaves the port's current stop bits as they are.
                 switch (value)
                 {
-                    case SerialPortLayerStopBits.None: stdPort.StopBits = StopBits.None; break;
-                    case SerialPortLayerStopBits.One: stdPort.StopBits = StopBits.One; break;
-                    case SerialPortLayerStopBits.OnePointFive: stdPort.StopBits = StopBits.OnePointFive; break;
-                    case SerialPortLayerStopBits.Two: stdPort.StopBits = StopBits.Two; break;
+                    case SerialPortLayerStopBits.None: stdPort.StopBits = System.IO.Ports.StopBits.None; break;
+                    case SerialPortLayerStopBits.One: stdPort.StopBits = System.IO.Ports.StopBits.One; break;
+                    case SerialPortLayerStopBits.OnePointFive: stdPort.StopBits = System.IO.Ports.StopBits.OnePointFive; break;
+                    case SerialPortLayerStopBits.Two: stdPort.StopBits = System.IO.Ports.StopBits.Two; break;
                     default: break;
                 }
             }

@@ -1,0 +1,10 @@
+namespace LorsaRex.SerialPortLayer
+{
+    public enum SerialPortLayerStopBits
+    {
+        None,
+        One,
+        OnePointFive,
+        Two
+    }
+}

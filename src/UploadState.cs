@@ -1,0 +1,9 @@
+namespace LorsaRex
+{
+    public enum UploadState
+    {
+        Uploading,
+        Done,
+        Failed
+    }
+}
