@@ -45,6 +45,7 @@ namespace LorsaRex
             set
             {
                 _useUsb = value;
+                FirePropertyChanged("UseUsb");
                 ((RelayCommand)GoNextStep).RaiseCanExecuteChanged();
             }
         }
@@ -52,7 +53,7 @@ namespace LorsaRex
         public bool UseCom
         {
             get { return _useCom; }
-            set{ _useCom = value;}
+            set{ _useCom = value; FirePropertyChanged("UseCom"); }
         }
 
         public bool UseOrgApdapter
@@ -61,6 +62,7 @@ namespace LorsaRex
             set
             {
                 _useOrgApdapter = value;
+                FirePropertyChanged("UseOrgApdapter");
                 ((RelayCommand)GoNextStep).RaiseCanExecuteChanged();
             }
         }

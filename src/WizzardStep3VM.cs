@@ -78,6 +78,7 @@ namespace LorsaRex
             set 
             { 
                 _selectedComPort = value;
+                FirePropertyChanged("SelectedComPort");
                 ((RelayCommand)GoNextStep).RaiseCanExecuteChanged();
             }
 
@@ -89,6 +90,7 @@ namespace LorsaRex
             set
             {
                 _selectedUsbPort = value;
+                FirePropertyChanged("SelectedUsbPort");
                 ((RelayCommand)GoNextStep).RaiseCanExecuteChanged();
             }
         }
@@ -96,13 +98,13 @@ namespace LorsaRex
         public bool UseUsb
         {
             get { return _useUsb; }
-            set { _useUsb = value;  }
+            set { _useUsb = value; FirePropertyChanged("UseUsb"); }
         }
 
         public bool UseCom
         {
             get { return _useCom; }
-            set { _useCom = value;}
+            set { _useCom = value; FirePropertyChanged("UseCom"); }
         }
 
         public override void EnterStep()
