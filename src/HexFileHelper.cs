@@ -38,14 +38,21 @@ namespace LorsaRex
 
         string datastr = line.Substring(9, numOfBytes * 2);
 
-        // chksum
+        // chksum: all bytes of the record, the checksum included, add up to 0 (mod 256).
         Byte checksum = Convert.ToByte(line.Substring(9 + (numOfBytes * 2), 2), 16);
+        Byte sum = (Byte)(numOfBytes + (memoryAddr >> 8) + memoryAddr + type + checksum);
 
         byte[] dataArray = new byte[numOfBytes];
 
         for (int i = 0; i < numOfBytes; i++)
         {
           dataArray[i] = Convert.ToByte(datastr.Substring(i * 2, 2), 16);
+          sum += dataArray[i];
+        }
+
+        if (sum != 0)
+        {
+          throw new Exception("Checksum error in hex line: " + line);
         }
 
         switch (type)
@@ -74,8 +81,8 @@ namespace LorsaRex
             }
           case 0x03:
             {
-              offsetAddr = (UInt32)Convert.ToUInt16(line.Substring(9, 4), 16) << 4;
-              offsetAddr += Convert.ToUInt16(line.Substring(13, 4), 16);
+              // Start segment address (CS:IP) is where execution begins, not a load offset, so
+              // the offset stays as it is.
               break;
             }
           case 0x04:

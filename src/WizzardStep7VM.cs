@@ -73,8 +73,8 @@ namespace LorsaRex
             printDialog.AllowSomePages = false;
             if(printDialog.ShowDialog() == DialogResult.OK)
             {
-                // Each requested copy is sent as its own Print call.
-                for (int i  = 0; i < printDialog.PrinterSettings.Copies;i++ )
+                // The dialog's settings are the document's, so one Print call prints every requested
+                // copy.
                 pd.Print();
             }
         }
@@ -134,6 +134,10 @@ namespace LorsaRex
             Pen black2pt = new Pen(drawBrush, 2);
             // The signature line spans 300 units in the value column, one line below its label.
             e.Graphics.DrawLine(black2pt, 350, y, 650, y);
+            black2pt.Dispose();
+            drawBrush.Dispose();
+            font.Dispose();
+            boldFont.Dispose();
         }
 
 

@@ -308,7 +308,7 @@ namespace LorsaRex
     {
       _port.Write(new byte[] { AUTO_INCREMENT_ADDRESS });
       byte[] readdata = _port.Read(1);
-      if (readdata[0] != 'Y')
+      if (readdata[0] == 'Y')
       {
         return true;
       }

@@ -1,3 +1,4 @@
+using System;
 using System.Text;
 using Xunit;
 
@@ -9,6 +10,7 @@ namespace LorsaRex.Tests
         public void H86ToBinPlacesDataAtSegmentAndLinearOffsetsUntilTheEndRecord()
         {
             string hex = ":020000021000EC\n" +  // segment 0x1000: offset 0x10000
+                         ":0400000312345678E5\n" +  // start address: the offset stays
                          ":03001000010203E7\n" +
                          ":020000040002F8\n" +  // linear 0x0002: offset 0x20000
                          ":02000800AABB91\n" +
@@ -22,6 +24,16 @@ namespace LorsaRex.Tests
             Assert.Equal(new byte[] { 0, 0xAA, 0xBB, 0 }, bin[0x20007..0x2000B]);
             Assert.Equal(0, bin[0x20030]);
             Assert.Equal(0x2000Au, maxUsedAddr);
+        }
+
+        [Fact]
+        public void H86ToBinRejectsALineWhoseChecksumDoesNotFit()
+        {
+            string hex = ":03001000010303E7\n" +  // data 01 02 03 corrupted to 01 03 03
+                         ":00000001FF\n";
+
+            uint maxUsedAddr;
+            Assert.Throws<Exception>(() => HexFileHelper.H86ToBin(Encoding.ASCII.GetBytes(hex), out maxUsedAddr));
         }
     }
 }
