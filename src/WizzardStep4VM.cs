@@ -113,7 +113,7 @@ namespace LorsaRex
                 {
                     worker.ReportProgress(pro / 2 + 50, Tuple.Create<String, bool>(msg, update));
                 };
-                safeUcUpdater.Update(ZENLELIX6300ResourceWrapper.SaveUCFirmware);
+                safeUcUpdater.Update(ZENLELIX6300ResourceWrapper.SafeUCFirmware);
                 System.Threading.Thread.Sleep(2000);
                 e.Result = null;
             }

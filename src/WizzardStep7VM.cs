@@ -38,7 +38,7 @@ namespace LorsaRex
         /// device. SerNo is the only value read from the module.
         /// </summary>
         public String SubUCVersion { get { return ZENLELIX6300ResourceWrapper.VersionInfo.VersionSubUC; } }
-        public String SaveUCVersion { get { return ZENLELIX6300ResourceWrapper.VersionInfo.VersionSafeUC; } }
+        public String SafeUCVersion { get { return ZENLELIX6300ResourceWrapper.VersionInfo.VersionSafeUC; } }
         public String SystemVersion { get { return ZENLELIX6300ResourceWrapper.VersionInfo.VersionSystem; } }
         /// <summary>
         /// No PropertyChanged is raised here, because EnterStep writes the field directly. The
@@ -114,7 +114,7 @@ namespace LorsaRex
             text = "Safe-µC firmware version:";
             // The two µC lines are indented to 70 so they sit under the firmware version line.
             e.Graphics.DrawString(text, font, drawBrush, 70, y);
-            e.Graphics.DrawString(SaveUCVersion, font, drawBrush, 350, y);
+            e.Graphics.DrawString(SafeUCVersion, font, drawBrush, 350, y);
 
             y = y + (e.Graphics.MeasureString(text, font)).Height + 5;
             text = "Sub-µC firmware version:";

@@ -15,7 +15,7 @@ namespace LorsaRex
             get { return Resource.SubUC; }
         }
 
-        public static byte[] SaveUCFirmware
+        public static byte[] SafeUCFirmware
         {
             get { return Resource.SafeUC; }
         }

@@ -132,9 +132,9 @@ namespace LorsaRex
           {
             throw new Exception("Missing block support");
           }
-          long blockNr = 0;
+          long blockAddr = 0;
           Log("", 10);
-          while ((blockNr) < (long)maxUsedAddr)
+          while ((blockAddr) < (long)maxUsedAddr)
           {
 
             // Each block is pre-filled with 0xFF so a short last block is padded. Example: a
@@ -148,16 +148,16 @@ namespace LorsaRex
             }
 
             // Here the image starts at address 0, so maxUsedAddr is also its length.
-            Array.Copy(subucbin, blockNr, block, 0, Math.Min(blockSupport, maxUsedAddr - blockNr));
+            Array.Copy(subucbin, blockAddr, block, 0, Math.Min(blockSupport, maxUsedAddr - blockAddr));
 
             // SetAddress takes a word address, hence the byte offset / 2; word addresses are
             // 16-bit, so byte offsets must stay below 128 KiB.
-            SetAddress((ushort)(blockNr / 2));
+            SetAddress((ushort)(blockAddr / 2));
             StartBlockFlashLoad(block);
 
-            blockNr += block.Length;
+            blockAddr += block.Length;
             // Writing maps 0..100 % onto progress 10..55, e.g. 50 % gives 50 * 45 / 100 + 10 = 32.
-            int percent = (int)((blockNr * 100) / maxUsedAddr);
+            int percent = (int)((blockAddr * 100) / maxUsedAddr);
             int progress = ((int)((percent * 45) / 100)) + 10;
             UpdateLog("Writing flash: " + percent + "%", progress);
           }
@@ -178,9 +178,9 @@ namespace LorsaRex
           {
             throw new Exception("Missing block support");
           }
-          long blockNr = 0;
+          long blockAddr = 0;
           Log("", 55);
-          while ((blockNr) < (long)maxUsedAddr)
+          while ((blockAddr) < (long)maxUsedAddr)
           {
             byte[] block = new byte[blockSupport];
             for (int i = 0; i < block.Length; i++)
@@ -190,14 +190,14 @@ namespace LorsaRex
 
             // The expected block is built exactly as for writing, so the 0xFF padding written past
             // the image is verified too.
-            Array.Copy(subucbin, blockNr, block, 0, Math.Min(blockSupport, maxUsedAddr - blockNr));
+            Array.Copy(subucbin, blockAddr, block, 0, Math.Min(blockSupport, maxUsedAddr - blockAddr));
 
-            SetAddress((ushort)(blockNr / 2));
+            SetAddress((ushort)(blockAddr / 2));
             byte[] readBlock = StartBlockFlashRead((UInt16)block.Length);
 
-            // Percent is taken before blockNr advances, so it reports the start of the block; 100
+            // Percent is taken before blockAddr advances, so it reports the start of the block; 100
             // comes only from the final "Done".
-            int percent = (int)((blockNr * 100) / maxUsedAddr);
+            int percent = (int)((blockAddr * 100) / maxUsedAddr);
             int progress = ((int)((percent * 45) / 100)) + 55;
 
             for (int i = 0; i < block.Length; i++)
@@ -209,7 +209,7 @@ namespace LorsaRex
 
             }
             UpdateLog("Verifying flash: " + percent + "%", progress);
-            blockNr += block.Length;
+            blockAddr += block.Length;
           }
           UpdateLog("Verifying flash: Done", 100);
 

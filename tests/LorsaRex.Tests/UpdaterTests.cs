@@ -34,10 +34,10 @@ namespace LorsaRex.Tests
             var log = new List<Tuple<string, int>>();
             updater.OnLog += (msg, pro, update) => log.Add(Tuple.Create(msg, pro));
 
-            updater.Update(ZENLELIX6300ResourceWrapper.SaveUCFirmware);
+            updater.Update(ZENLELIX6300ResourceWrapper.SafeUCFirmware);
 
             uint maxUsedAddr;
-            byte[] image = HexFileHelper.H86ToBin(ZENLELIX6300ResourceWrapper.SaveUCFirmware, out maxUsedAddr);
+            byte[] image = HexFileHelper.H86ToBin(ZENLELIX6300ResourceWrapper.SafeUCFirmware, out maxUsedAddr);
             int length = (int)maxUsedAddr - SimulatedModule.SafeUCStart;
             Assert.Equal(image.Skip(SimulatedModule.SafeUCStart).Take(length), module.SafeUCFlash.Take(length));
             Assert.Equal(Tuple.Create("Update Safe-µC done", 100), log.Last());
@@ -84,7 +84,7 @@ namespace LorsaRex.Tests
             }
 
             var error = Assert.Throws<Exception>(() =>
-                new ZENLELIX6300SafeUCUpdater(module).Update(ZENLELIX6300ResourceWrapper.SaveUCFirmware));
+                new ZENLELIX6300SafeUCUpdater(module).Update(ZENLELIX6300ResourceWrapper.SafeUCFirmware));
 
             Assert.Equal(message, error.Message);
             Assert.Equal(erased, module.SafeUCErased);
