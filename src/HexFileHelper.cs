@@ -15,7 +15,6 @@ namespace LorsaRex
       maxUsedAddr = 0;
 
       byte[] bin = new byte[1024 * 1024 * 16];
-      Array.Clear(bin, 0, bin.Length);
 
       MemoryStream ms = new MemoryStream(hex);
       StreamReader reader = new StreamReader(ms, Encoding.ASCII);

@@ -104,14 +104,14 @@ namespace LorsaRex
                 ZENLELIX6300SubUCUpdater subUcUpdater = new ZENLELIX6300SubUCUpdater(port);
                 subUcUpdater.OnLog += (msg, pro, update) =>
                 {
-                    worker.ReportProgress(pro / 2, Tuple.Create<String, bool>(msg, update));
+                    worker.ReportProgress(pro / 2, Tuple.Create(msg, update));
                 };
                 subUcUpdater.Update(ZENLELIX6300ResourceWrapper.SubUCFirmware);
                 System.Threading.Thread.Sleep(500);
                 ZENLELIX6300SafeUCUpdater safeUcUpdater = new ZENLELIX6300SafeUCUpdater(port);
                 safeUcUpdater.OnLog += (msg, pro, update) =>
                 {
-                    worker.ReportProgress(pro / 2 + 50, Tuple.Create<String, bool>(msg, update));
+                    worker.ReportProgress(pro / 2 + 50, Tuple.Create(msg, update));
                 };
                 safeUcUpdater.Update(ZENLELIX6300ResourceWrapper.SafeUCFirmware);
                 System.Threading.Thread.Sleep(2000);

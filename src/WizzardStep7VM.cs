@@ -89,7 +89,7 @@ namespace LorsaRex
             // The layout is drawn for a page 800 units wide and scaled to the real width. For
             // example, a PageBounds width of 850 gives a factor of 1.0625, so the value column at
             // 350 lands at about 372.
-            float factor = (float)((float)e.PageBounds.Width / (double)800);
+            float factor = (float)(e.PageBounds.Width / 800.0);
             e.Graphics.ScaleTransform(factor, factor);
 
             e.Graphics.DrawString(header1, boldFont, drawBrush, 50, y);

@@ -47,7 +47,7 @@ namespace LorsaRex
 
       _serialPort.Write(sendArray, 0, 1);
 
-      int retVal = (int)_serialPort.ReadByte();
+      int retVal = _serialPort.ReadByte();
       if (retVal == 0xD5)
       {
         Log("Enter bootloader: OK");
@@ -69,13 +69,12 @@ namespace LorsaRex
       // The loader always goes out as a 1024-byte frame, zero-padded past the resource's length;
       // the Copy throws if the resource is longer than 1024 bytes.
       byte[] buffer = new byte[1024];
-      Array.Clear(buffer, 0, 1024);
 
       Array.Copy(EmbeddedTools.FL_XE167, buffer, EmbeddedTools.FL_XE167.Length);
 
       _serialPort.Write(buffer);
       Thread.Sleep(100);
-      int retVal = (int)_serialPort.ReadByte();
+      int retVal = _serialPort.ReadByte();
       if (retVal == 0xA5)
       {
 
@@ -90,13 +89,12 @@ namespace LorsaRex
     private void ManDevID_XE167()
     {
       byte[] sendArray = new byte[1] { 122 };
-      byte[] readArray = new byte[4];
 
       _serialPort.Write(sendArray);
       Thread.Sleep(50);
       // The reply holds the manufacturer id in bytes 0-1 and the device id in bytes 2-3; device
       // ids 0x0138 and 0x0100 are both accepted.
-      readArray = _serialPort.Read(4);
+      byte[] readArray = _serialPort.Read(4);
       Log(string.Format("Manufacture id : {0,2:X}{1,2:X}", readArray[0], readArray[1]));
       if (readArray[0] == 0x20 && readArray[1] == 0x18)
       {
@@ -125,7 +123,7 @@ namespace LorsaRex
       byte[] sendArray = new byte[1] { 92 };
       _serialPort.Write(sendArray);
 
-      int retVal = (int)_serialPort.ReadByte();
+      int retVal = _serialPort.ReadByte();
 
       if (retVal == 0xAA)
       {
@@ -144,7 +142,7 @@ namespace LorsaRex
 
       // A partial last block still counts, e.g. maxUsedAddr 0xC00101 gives ceil(257 / 128) = 3
       // blocks. The image must end above 0xC00000; if it ends exactly there, nothing is sent.
-      UInt32 totalblocks = (UInt32)Math.Ceiling(((maxUsedAddr - startAddr) / 128.0));
+      UInt32 totalblocks = (UInt32)Math.Ceiling((maxUsedAddr - startAddr) / 128.0);
 
       UInt32 blockNr = 0;
 
@@ -203,7 +201,6 @@ namespace LorsaRex
     {
       UInt32 offsetAddr = 0xC00000;
       Byte[] dataArray = new byte[132];
-      Array.Clear(dataArray, 0, 132);
       UInt16 chksum = 0;
 
       Array.Copy(BitConverter.GetBytes(address - offsetAddr), 0, dataArray, 0, 2);
@@ -224,7 +221,7 @@ namespace LorsaRex
       Thread.Sleep(2);
       _serialPort.Write(dataArray);
 
-      int res = (int)_serialPort.ReadByte();
+      int res = _serialPort.ReadByte();
       // Only 0xAA counts as accepted; any other byte makes the caller throw.
       return (res == 0xAA);
 

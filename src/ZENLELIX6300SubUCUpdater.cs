@@ -81,7 +81,7 @@ namespace LorsaRex
 
         // With a non-zero expected revision the chip must report exactly that; with zero expected,
         // the chip may report zero or 63.
-        if (ZENLELIX6300ResourceWrapper.VersionInfo.HardwareRevision != (byte)0)
+        if (ZENLELIX6300ResourceWrapper.VersionInfo.HardwareRevision != 0)
         {
           byte hardwarerev = ReturnHardwareRevision();
           // The revision byte is logged as a single ASCII character.
@@ -134,7 +134,7 @@ namespace LorsaRex
           }
           long blockAddr = 0;
           Log("", 10);
-          while ((blockAddr) < (long)maxUsedAddr)
+          while (blockAddr < maxUsedAddr)
           {
 
             // Each block is pre-filled with 0xFF so a short last block is padded. Example: a
@@ -158,7 +158,7 @@ namespace LorsaRex
             blockAddr += block.Length;
             // Writing maps 0..100 % onto progress 10..55, e.g. 50 % gives 50 * 45 / 100 + 10 = 32.
             int percent = (int)((blockAddr * 100) / maxUsedAddr);
-            int progress = ((int)((percent * 45) / 100)) + 10;
+            int progress = percent * 45 / 100 + 10;
             UpdateLog("Writing flash: " + percent + "%", progress);
           }
 
@@ -180,7 +180,7 @@ namespace LorsaRex
           }
           long blockAddr = 0;
           Log("", 55);
-          while ((blockAddr) < (long)maxUsedAddr)
+          while (blockAddr < maxUsedAddr)
           {
             byte[] block = new byte[blockSupport];
             for (int i = 0; i < block.Length; i++)
@@ -198,7 +198,7 @@ namespace LorsaRex
             // Percent is taken before blockAddr advances, so it reports the start of the block; 100
             // comes only from the final "Done".
             int percent = (int)((blockAddr * 100) / maxUsedAddr);
-            int progress = ((int)((percent * 45) / 100)) + 55;
+            int progress = percent * 45 / 100 + 55;
 
             for (int i = 0; i < block.Length; i++)
             {
@@ -357,7 +357,7 @@ namespace LorsaRex
     {
       _port.Write(new byte[] { READ_LOCK_BITS });
       byte[] readdata = _port.Read(1);
-      return (byte)readdata[0];
+      return readdata[0];
     }
 
     private byte[] ReadProgramMemory()
@@ -405,7 +405,7 @@ namespace LorsaRex
     {
       _port.Write(new byte[] { READ_FUSE_BITS });
       byte[] readdata = _port.Read(1);
-      return (byte)readdata[0];
+      return readdata[0];
     }
 
     private byte ReadHighFuseBits()
@@ -413,14 +413,14 @@ namespace LorsaRex
       _port.Write(new byte[] { READ_HIGH_FUSE_BITS });
       byte[] readdata = _port.Read(1);
 
-      return (byte)readdata[0];
+      return readdata[0];
     }
 
     private byte ReadExtendedFuseBits()
     {
       _port.Write(new byte[] { READ_EXTENDED_FUSE_BITS });
       byte[] readdata = _port.Read(1);
-      return (byte)readdata[0];
+      return readdata[0];
     }
 
     private void LeaveProgrammingMode()
@@ -486,7 +486,7 @@ namespace LorsaRex
     {
       _port.Write(new byte[] { RETURN_PROGRAMMER_TYPE });
       byte[] readdata = _port.Read(1);
-      return (byte)readdata[0];
+      return readdata[0];
     }
 
     private void SetLED(byte param)
@@ -528,7 +528,7 @@ namespace LorsaRex
         // The size is big-endian in bytes 1-2; either 'Y' or 'y' counts as supported.
         return (UInt16)((readdata[1] << 8) | readdata[2]);
       }
-      return (UInt16)0;
+      return 0;
     }
 
     private void StartBlockFlashLoad(byte[] data)

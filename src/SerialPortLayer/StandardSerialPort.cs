@@ -173,12 +173,11 @@ namespace LorsaRex.SerialPortLayer
         }
 
         /// <summary>
-        /// Returns the names in GetPortNames order, unsorted. The Select only copies them into a
-        /// new list.
+        /// Returns the names in GetPortNames order, unsorted.
         /// </summary>
         public static List<string> ListAllPorts()
         {
-            return SerialPort.GetPortNames().Select(x => x).ToList();
+            return SerialPort.GetPortNames().ToList();
         }
     }
 }
